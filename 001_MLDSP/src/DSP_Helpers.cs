@@ -866,9 +866,9 @@ namespace ML_DSP
             double max = dummy_abs_H.Select(v => Math.Abs(v)).ToList().Max();
             int idx = dummy_abs_H.Select(v => Math.Abs(v)).ToList().FindIndex(v => v == max);
 
-            // Shift of 1 - idx moves the peak (the zero-frequency bin at size/2 for even size) to
-            // index 1 under this rotation, not 0; a negative amount rotates left.
-            DSP_Helpers.CircularShift((1 - (int)idx), ref dummy_abs_H);
+            // Shift of -idx rotates left and moves the peak (the zero-frequency bin at size/2 for
+            // even size) to index 0.
+            DSP_Helpers.CircularShift((-(int)idx), ref dummy_abs_H);
 
             // NOTE: here we directly apply results into impulse response in time domain!!
             Complex[] dummy_cmplx = dummy_abs_H.Select(v=>(Complex)(new Complex(v, 0.0))).ToArray();
