@@ -422,6 +422,12 @@ namespace TORVAVIK
     return ConfigurePatternMeasurements(_instance, doRJ, doDJ, doRiseTimePattern, doFallTimePattern, doPreEmphasisHeight, doPreEmphasisWidth, doDeEmphasisHeight, doDeEmphasisWidth, doNoise, RestrictRiseTime, RestrictFallTime, doVMA, selectedVmaStart, dodebugber, CheckPRBSValidity, doTotalHarmonicDistortion, doPhaeShiftDelay);
   }
 
+  public bool APIConfigurePam4Measurements(bool doVerticalEyeHeights, bool doHorizontalEyeWidths, bool doVerticalEyeClosure, bool doVerticalEyeHeights_By_BER, bool doHorizontalEyeWidths_By_BER)
+  {
+   lock (ConnectionLockMonitor)
+    return ConfigurePam4Measurements(_instance, doVerticalEyeHeights, doHorizontalEyeWidths, doVerticalEyeClosure, doVerticalEyeHeights_By_BER, doHorizontalEyeWidths_By_BER);
+  }
+
   public bool APIConfigureMaskMeasurements(bool doMaxMargin, double targetFailingPointsHitRatio, int maskMarginPercentage, double x1, double x2, double x3, double x4, double x5, double x6, bool maskYAsPercentage, double y0, double y1, double y2, double y3, double y4, double y5, double y6, bool EnableY3Y4)
   {
    lock (ConnectionLockMonitor)
