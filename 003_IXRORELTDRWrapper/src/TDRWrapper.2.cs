@@ -446,6 +446,7 @@ namespace IXROREL.TDR.Wrapper
             // slightly different moments.
             BoardState boardState = new BoardState();
             GetBoardInfo(ref boardState.BoardId, ref boardState.board_Model_Number, ref boardState.IsUsingNewSiLab);
+            GetLocksStatus(ref boardState.LOL_SiLab, ref boardState.LOS_Clk);
             boardState.Temperature_sensor0 = GetTemperature(0);
             boardState.Temperature_sensor1 = GetTemperature(1);
             boardState.Temperature_sensor2 = GetTemperature(2);
