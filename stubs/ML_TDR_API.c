@@ -20,6 +20,11 @@ static struct tdr {
 	int gate_start[CHANNELS], gate_end[CHANNELS];
 } tdrs[256];
 
+static bool connected(unsigned short instance)
+{
+	return instance < 256 && tdrs[instance].connected;
+}
+
 #define CONNECTED_OR(fail) struct tdr *d = &tdrs[instance]; if (!d->connected) return fail
 
 bool APIConnect(unsigned char instance, const char *IP, int isCoherent)
@@ -254,19 +259,4 @@ bool APIGetGatingBoundaries(unsigned char instance, int channelIndx, int *startI
 	*startIndx = d->gated[channelIndx] ? d->gate_start[channelIndx] : 0;
 	*endIndx = d->gated[channelIndx] ? d->gate_end[channelIndx] : d->resolution - 1;
 	return true;
-}
-
-bool APIAccessBoardRegister(unsigned short Instance, unsigned short Read_Write, unsigned short Index, unsigned short Reg, unsigned short *Data)
-{
-	if (Instance > 255 || !tdrs[Instance].connected)
-		return false;
-	register_access(Instance, Read_Write, Index, Reg, Data);
-	return true;
-}
-
-int APIReadSerialNumber(unsigned char instance, unsigned long long *SN)
-{
-	CONNECTED_OR(-1);
-	*SN = serial_number(instance);
-	return 0;
 }

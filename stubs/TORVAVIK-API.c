@@ -20,6 +20,11 @@ static struct dso {
 	double latest[MEASUREMENTS], sum[MEASUREMENTS], sum_sq[MEASUREMENTS], min[MEASUREMENTS], max[MEASUREMENTS];
 } dsos[256];
 
+static bool connected(unsigned short instance)
+{
+	return instance < 256 && dsos[instance].connected;
+}
+
 #define CONNECTED_OR(fail) struct dso *d = &dsos[instance]; if (!d->connected) return fail
 
 static void forget(struct dso *d)
@@ -441,19 +446,4 @@ bool APIReadOpticalCalibration(unsigned char instance, const char *IP, int chInd
 	for (int i = 0; i < 6; i++)
 		*out[i] = c->values[i];
 	return true;
-}
-
-bool APIAccessBoardRegister(unsigned short Instance, unsigned short Read_Write, unsigned short Index, unsigned short Reg, unsigned short *Data)
-{
-	if (Instance > 255 || !dsos[Instance].connected)
-		return false;
-	register_access(Instance, Read_Write, Index, Reg, Data);
-	return true;
-}
-
-int APIReadSerialNumber(unsigned char instance, unsigned long long *SN)
-{
-	CONNECTED_OR(-1);
-	*SN = serial_number(instance);
-	return 0;
 }

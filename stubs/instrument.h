@@ -1,5 +1,5 @@
-/* Shared by the instrument stand-ins in stubs/: waveform files, the board register file and the
- * DFT. Each stand-in that includes it keeps a register file of its own. */
+/* Shared by the instrument stand-ins in stubs/: waveform files, the board registers with their
+ * two exports, and the DFT. Each stand-in that includes it keeps a register file of its own. */
 #include <complex.h>
 #include <math.h>
 #include <stdbool.h>
@@ -48,23 +48,31 @@ static unsigned short *register_slot(unsigned short instance, unsigned short ind
 	return &registers[register_count++].data;
 }
 
-/* Read_Write 1 stores *data, 0 gives the register back. */
-static void register_access(unsigned short instance, unsigned short read_write, unsigned short index, unsigned short reg, unsigned short *data)
+/* Whether the instance is connected; each stand-in that includes this file defines it. */
+static bool connected(unsigned short instance);
+
+/* Read_Write 1 stores *Data, 0 gives the register back. */
+bool APIAccessBoardRegister(unsigned short Instance, unsigned short Read_Write, unsigned short Index, unsigned short Reg, unsigned short *Data)
 {
-	unsigned short *slot = register_slot(instance, index, reg);
-	if (read_write == 1)
-		*slot = *data;
+	if (!connected(Instance))
+		return false;
+	unsigned short *slot = register_slot(Instance, Index, Reg);
+	if (Read_Write == 1)
+		*slot = *Data;
 	else
-		*data = *slot;
+		*Data = *slot;
+	return true;
 }
 
-/* Register 13 (Serial_Number) at indexes 0 to 3 as 16-bit words, index 0 lowest. */
-static unsigned long long serial_number(unsigned short instance)
+/* SN is register 13 (Serial_Number) at indexes 0 to 3 as 16-bit words, index 0 lowest. */
+int APIReadSerialNumber(unsigned char instance, unsigned long long *SN)
 {
-	unsigned long long sn = 0;
+	if (!connected(instance))
+		return -1;
+	*SN = 0;
 	for (int i = 0; i < 4; i++)
-		sn |= (unsigned long long)*register_slot(instance, i, 13) << (16 * i);
-	return sn;
+		*SN |= (unsigned long long)*register_slot(instance, i, 13) << (16 * i);
+	return 0;
 }
 
 /* Term k of the DFT of the n values v. */
