@@ -348,14 +348,13 @@ int APIGetScopeMeasurementsProperties(unsigned char instance, double *xPreEmphas
 		return -1;
 	double top, base, mid = levels(d, &top, &base);
 	*topFirstX = *topLastX = *baseFirstX = *baseLastX = NAN;
-	for (int i = d->n - 1; i >= 0; i--) {
+	for (int i = 0; i < d->n; i++) {
 		double *first = d->v[i] > mid ? topFirstX : d->v[i] < mid ? baseFirstX : NULL;
-		double *last = first == topFirstX ? topLastX : baseLastX;
-		if (first) {
+		if (!first)
+			continue;
+		if (isnan(*first))
 			*first = d->t[i];
-			if (isnan(*last))
-				*last = d->t[i];
-		}
+		*(first == topFirstX ? topLastX : baseLastX) = d->t[i];
 	}
 	eye_width(d, mid, EyeWidthStartX, EyeWidthEndX);
 	*crossingYLow = base;
