@@ -153,16 +153,12 @@ static const char *file_for(struct dso *d, int ch)
 	return ch >= 0 && ch < d->file_count ? d->files[ch] : NULL;
 }
 
-/* The midpoint (max + min) / 2 of the capture, and the means of the samples above and below it. */
+/* The midpoint (max + min) / 2 of the latest capture, and the means of the samples above and
+ * below it. */
 static double levels(struct dso *d, double *top, double *base)
 {
-	double lo = d->v[0], hi = d->v[0], up = 0, down = 0;
+	double mid = (d->latest[MAX] + d->latest[MIN]) / 2, up = 0, down = 0;
 	int ups = 0, downs = 0;
-	for (int i = 1; i < d->n; i++) {
-		lo = fmin(lo, d->v[i]);
-		hi = fmax(hi, d->v[i]);
-	}
-	double mid = (hi + lo) / 2;
 	for (int i = 0; i < d->n; i++) {
 		if (d->v[i] > mid) {
 			up += d->v[i];
@@ -181,13 +177,11 @@ bool APICaptureAndMeasure(unsigned char instance, int chIndex, int acquisitionCo
 {
 	CONNECTED_OR(false);
 	const char *path = file_for(d, chIndex);
-	double *t, *v;
+	double *t = NULL, *v = NULL;
 	int n = path ? read_wave(path, &t, &v) : -1;
 	if (n <= 0) {
-		if (n == 0) {
-			free(t);
-			free(v);
-		}
+		free(t);
+		free(v);
 		return false;
 	}
 	free(d->t);
@@ -198,12 +192,12 @@ bool APICaptureAndMeasure(unsigned char instance, int chIndex, int acquisitionCo
 
 	double *r = d->latest;
 	memset(r, 0, sizeof(d->latest));
-	levels(d, &r[TOP], &r[BASE]);
 	r[MIN] = r[MAX] = v[0];
 	for (int i = 1; i < n; i++) {
 		r[MIN] = fmin(r[MIN], v[i]);
 		r[MAX] = fmax(r[MAX], v[i]);
 	}
+	levels(d, &r[TOP], &r[BASE]);
 	r[PEAK_TO_PEAK] = r[MAX] - r[MIN];
 	r[EYE_AMPLITUDE] = r[TOP] - r[BASE];
 
