@@ -45,8 +45,11 @@ namespace Tests
             // Width 1, exclusion 30: the peak at 40 is demoted to denominator when the larger,
             // negative one at 80 comes.
             Assert.Equal(-9.0 / 4, DSP_Helpers.GetImpulseResponseValidationRatio(Spikes(100, 40, 2, 80, -3), 1));
-            // A window further than the exclusion from the first denominator location.
+            // A window further than the exclusion from the peak.
             Assert.Equal(-9.0 / 4, DSP_Helpers.GetImpulseResponseValidationRatio(Spikes(100, 20, 1, 60, -3, 95, 2), 1));
+            // Windows beside the peak, after it or demoted before it, are never the denominator.
+            Assert.Equal(4.0, DSP_Helpers.GetImpulseResponseValidationRatio(Spikes(100, 50, 2, 51, 1.5, 90, 1), 1));
+            Assert.Equal(4.0, DSP_Helpers.GetImpulseResponseValidationRatio(Spikes(100, 50, 1.5, 51, 2, 90, 1), 1));
             // One spike near the start: no denominator at any width, down to 1 percent, gives 0.
             Assert.Equal(0.0, DSP_Helpers.GetImpulseResponseValidationRatio(Spikes(100, 10, 1), 3));
         }

@@ -153,9 +153,9 @@ namespace ML_DSP
                 if (sum > Math.Abs(numberator))
                 {
                     // The previous peak is demoted to denominator only if it sits more than the
-                    // exclusion distance from the current denominator in both circular directions.
-                    if (Math.Abs(numberator) > denominator && (((location - denominatorLocation + length) % length) > exclusion) &&
-                        (((denominatorLocation - location + length) % length) > exclusion))
+                    // exclusion distance from the new peak in both circular directions.
+                    if (Math.Abs(numberator) > denominator && (((location - i + length) % length) > exclusion) &&
+                        (((i - location + length) % length) > exclusion))
                     {
                         denominator = Math.Abs(numberator);
                         denominatorLocation = location;
@@ -163,7 +163,8 @@ namespace ML_DSP
                     numberator = sum * (sumOfResponse < 0 ? -1 : 1);
                     location = i;
                 }
-                else if (sum > denominator && ((i - denominatorLocation) > exclusion))
+                else if (sum > denominator && (((i - location + length) % length) > exclusion) &&
+                    (((location - i + length) % length) > exclusion))
                 {
                     denominator = sum;
                     denominatorLocation = i;
@@ -209,9 +210,8 @@ namespace ML_DSP
             }
             else
             {
-                // A NaN result (for example from infinite inputs) is replaced by 0; the comparison
-                // is done on the string form because NaN never equals itself.
-                double y = (y0 + ((y1 - y0) * (x - x0) / (x1 - x0))).ToString() == "NaN" ? 0 : (y0 + ((y1 - y0) * (x - x0) / (x1 - x0)));
+                // A NaN result (for example from infinite inputs) is replaced by 0.
+                double y = double.IsNaN(y0 + ((y1 - y0) * (x - x0) / (x1 - x0))) ? 0 : (y0 + ((y1 - y0) * (x - x0) / (x1 - x0)));
                 return y;
             }
         }
