@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using TORVAVIK;
 using Xunit;
 
@@ -24,6 +26,37 @@ namespace Tests
                 lines.Add(string.Format(CultureInfo.InvariantCulture, "{0:R} {1:R}", timeValuePairs[i], timeValuePairs[i + 1]));
             File.WriteAllLines(path, lines);
             return path;
+        }
+
+        internal static string Fifo()
+        {
+            string path = Path.GetTempFileName();
+            File.Delete(path);
+            Process.Start("mkfifo", path).WaitForExit();
+            return path;
+        }
+
+        // reading opens the FIFO inside the native library and waits there, holding the shared
+        // lock, until the FIFO is written; call must wait for it.
+        internal static void WaitsForNativeRead(string fifo, Func<bool> reading, Func<bool> call)
+        {
+            Task<bool> read = Task.Factory.StartNew(reading, TaskCreationOptions.LongRunning), waiting;
+            using (var writer = new StreamWriter(new FileStream(fifo, FileMode.Open, FileAccess.Write)))
+            {
+                waiting = Task.Factory.StartNew(call, TaskCreationOptions.LongRunning);
+                Assert.False(waiting.Wait(300));
+                writer.WriteLine("0 1");
+            }
+            Assert.True(read.Result);
+            Assert.True(waiting.Result);
+        }
+
+        static void WaitsForACapture(byte instance, Func<bool> call)
+        {
+            string fifo = Fifo();
+            var capturing = new DSO_Wrapper(instance);
+            Assert.True(capturing.APIConnectToDSO("scope", false, 850, new[] { fifo }));
+            WaitsForNativeRead(fifo, () => capturing.APICaptureAndMeasure(0, 1), call);
         }
 
         static bool Configure(DSO_Wrapper scope, double lineRate, ref double samplingFrequency)
@@ -112,6 +145,8 @@ namespace Tests
             // The first object keeps channel 0 whatever it is asked for.
             Assert.True(first.APICaptureAndMeasure(1, 1));
             Assert.Equal(4.0, Result(first, StatisticResult.Latest, E_MEAS.PeakToPeak));
+
+            WaitsForACapture(17, () => first.APIGetResults(ref results, StatisticResult.Max));
         }
 
         [Fact]
@@ -239,6 +274,9 @@ namespace Tests
             scope.APIAccessBoardRegister(Operation.Read, 0, 32, ref address);
             Assert.Equal(77, data);
             Assert.Equal(5, address);
+
+            WaitsForACapture(18, () => scope.AccessDaughterCardRegister(Operation.Read, 5, ref data));
+            WaitsForACapture(18, () => scope.APIAccessBoardRegister(Operation.Read, 0, 32, ref address));
         }
     }
 }

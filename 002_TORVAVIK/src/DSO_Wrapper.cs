@@ -366,16 +366,17 @@ namespace TORVAVIK
    if (args.Length > 1)
     chan = Convert.ToInt32(args[1]);
 
-   // The lock is static and stays held during the wait, so calls from every other wrapper object
-   // wait behind a slow connect.
-   lock (ConnectionLockMonitor)
+   // The worker thread holds the static lock for the whole native connect, so calls from every
+   // other wrapper object wait behind a slow connect, even after the caller has stopped waiting.
+   using (var locked = new ManualResetEvent(false))
    {
     bool ok = false;
     // The connect call runs on a worker thread so that an unresponsive scope cannot block the
-    // caller for more than about 5 seconds. If the thread has not finished by then, ok is still
-    // false and the connection counts as failed.
-    var t = new Thread(() => { ok = ConnectToDSO(_instance, dsoIP, isOptical, opticalWaveLength, simulationFiles, simulationFiles == null ? 0 : simulationFiles.Length); });
+    // caller for more than about 5 seconds once the lock is taken. If the thread has not finished
+    // by then, ok is still false and the connection counts as failed.
+    var t = new Thread(() => { lock (ConnectionLockMonitor) { locked.Set(); ok = ConnectToDSO(_instance, dsoIP, isOptical, opticalWaveLength, simulationFiles, simulationFiles == null ? 0 : simulationFiles.Length); } });
     t.Start();
+    locked.WaitOne();
     t.Join(5000);
     if (t.IsAlive)
     {
@@ -483,24 +484,25 @@ namespace TORVAVIK
    double[] _results = new double[_E_Meas.Length];
 
    bool ok = false;
-   switch (statistic)
-   {
-    case StatisticResult.Latest:
-     ok = GetResultsLatest(_instance, _results);
-     break;
-    case StatisticResult.Min:
-     ok = GetResultsMin(_instance, _results);
-     break;
-    case StatisticResult.Max:
-     ok = GetResultsMax(_instance, _results);
-     break;
-    case StatisticResult.StandardDeviation:
-     ok = GetResultsStd(_instance, _results);
-     break;
-    default:
-     ok = GetResults(_instance, _results);
-     break;
-   }
+   lock (ConnectionLockMonitor)
+    switch (statistic)
+    {
+     case StatisticResult.Latest:
+      ok = GetResultsLatest(_instance, _results);
+      break;
+     case StatisticResult.Min:
+      ok = GetResultsMin(_instance, _results);
+      break;
+     case StatisticResult.Max:
+      ok = GetResultsMax(_instance, _results);
+      break;
+     case StatisticResult.StandardDeviation:
+      ok = GetResultsStd(_instance, _results);
+      break;
+     default:
+      ok = GetResults(_instance, _results);
+      break;
+    }
 
    // A new dictionary is always returned, even when the read failed. In that case its values are
    // whatever the native call left in the zero-initialised array.
@@ -690,13 +692,15 @@ namespace TORVAVIK
    return vSTR;
   }
 
-  public void AccessDaughterCardRegister(Operation op, UInt16 address, ref UInt16 data)
+  public bool AccessDaughterCardRegister(Operation op, UInt16 address, ref UInt16 data)
   {
    // Register 32 takes the daughter-card address and register 33 the data. The address must be
-   // written first so that the data access in the next call targets it.
-   AccessBoardRegister(_instance, (ushort)Operation.Write, 0, 32, ref address);
-   // op controls only the data step. For a read, data receives the register value.
-   AccessBoardRegister(_instance, (ushort)op, 0, 33, ref data);
+   // written first so that the data access in the next call targets it. op controls only the data
+   // step; for a read, data receives the register value. Both steps run under the lock, and false
+   // tells that either of them failed.
+   lock (ConnectionLockMonitor)
+    return AccessBoardRegister(_instance, (ushort)Operation.Write, 0, 32, ref address)
+     && AccessBoardRegister(_instance, (ushort)op, 0, 33, ref data);
   }
 
   public int APIReadMaskFailingPoints(ref double[] xValue, ref double[] yValues)
@@ -706,9 +710,10 @@ namespace TORVAVIK
     return ReadMaskFailingPoints(_instance, xValue, yValues, xValue.Length);
   }
 
-  public void APIAccessBoardRegister(Operation op, UInt16 Index, UInt16 address, ref UInt16 Data)
+  public bool APIAccessBoardRegister(Operation op, UInt16 Index, UInt16 address, ref UInt16 Data)
   {
-   AccessBoardRegister(_instance, (ushort)op, Index, address, ref Data);
+   lock (ConnectionLockMonitor)
+    return AccessBoardRegister(_instance, (ushort)op, Index, address, ref Data);
   }
 
   public void APIGetScopeMeasurementsProperties(ref double[] xPreEmphasisPositiveStart, ref double[] xPreEmphasisPositiveEnd, ref double
