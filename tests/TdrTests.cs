@@ -204,6 +204,13 @@ namespace Tests
             TDRWrapperX64.AccessBoardRegister(35, (ushort)Operation.Read, 0, 32, ref address);
             Assert.Equal(77, data);
             Assert.Equal(5, address);
+
+            string fifo = TorvavikTests.Fifo();
+            var measuring = new TDRWrapper(36);
+            Assert.True(measuring.APIConnect("localhost", false));
+            Assert.True(Configure(measuring, new[] { 1 }));
+            TorvavikTests.WaitsForNativeRead(fifo, () => measuring.APIGetMeasurementData(new[] { fifo }),
+                () => tdr.AccessDaughterCardRegister(Operation.Read, 5, ref data));
         }
     }
 }

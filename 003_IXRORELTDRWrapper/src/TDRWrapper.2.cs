@@ -254,18 +254,20 @@ namespace IXROREL.TDR.Wrapper
         #region API Functions
 
         /// <summary>
-        /// Connect runs on a worker thread with a 5000 ms wait; if it has not finished by then, the
-        /// thread is aborted and false is returned. The lock is held for the whole wait, so every
-        /// other call on any instance can block for up to 5 s. IsInitialized takes the result in
-        /// both cases, so a failed reconnect clears it.
+        /// Connect runs on a worker thread with a 5000 ms wait once it holds the lock; if it has
+        /// not finished by then, the thread is aborted and false is returned. The worker holds the
+        /// lock until the driver's connect returns, so every other call on any instance waits for
+        /// it, even after the caller has stopped waiting. IsInitialized takes the result in both
+        /// cases, so a failed reconnect clears it.
         /// </summary>
         public bool APIConnect(string IP, bool isCoherent)
         {
-            lock (ConnectionLockMonitor)
+            using (ManualResetEvent locked = new ManualResetEvent(false))
             {
                 bool success = false;
-                Thread t = new Thread(() => { success = Connect(_instance, IP, isCoherent); });
+                Thread t = new Thread(() => { lock (ConnectionLockMonitor) { locked.Set(); success = Connect(_instance, IP, isCoherent); } });
                 t.Start();
+                locked.WaitOne();
                 t.Join(5000);
                 if (t.IsAlive)
                 {
@@ -541,12 +543,14 @@ namespace IXROREL.TDR.Wrapper
             return 0;
         }
 
-        public void AccessDaughterCardRegister(Operation op, ushort address, ref ushort data)
+        public bool AccessDaughterCardRegister(Operation op, ushort address, ref ushort data)
         {
             // The address is written to register 32 first, so the following access through
             // register 33 targets it. Reversing the two calls would use the previous address.
-            AccessBoardRegister(_instance, 1, 0, 32, ref address);
-            AccessBoardRegister(_instance, (ushort)op, 0, 33, ref data);
+            // Both run under the lock, and false tells that either of them failed.
+            lock (ConnectionLockMonitor)
+                return AccessBoardRegister(_instance, 1, 0, 32, ref address)
+                    && AccessBoardRegister(_instance, (ushort)op, 0, 33, ref data);
         }
 
         public bool APIGetSamplingFrequency(ref double Fs)
