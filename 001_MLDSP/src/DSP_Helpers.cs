@@ -148,14 +148,16 @@ namespace ML_DSP
                 sumOfResponse -= impulseResponse[(i - 1 + length) % length];
                 sum += Math.Pow(impulseResponse[(i + windowWidth - 1) % length], 2);
                 sumOfResponse += impulseResponse[(i + windowWidth - 1) % length];
+                // Whether this window and the peak so far are more than the exclusion distance
+                // apart in both circular directions.
+                bool farFromPeak = (((location - i + length) % length) > exclusion) && (((i - location + length) % length) > exclusion);
                 // Compared against the absolute value because the numerator carries the sign of
                 // the window's sum, while sum itself is always non-negative.
                 if (sum > Math.Abs(numberator))
                 {
-                    // The previous peak is demoted to denominator only if it sits more than the
-                    // exclusion distance from the new peak in both circular directions.
-                    if (Math.Abs(numberator) > denominator && (((location - i + length) % length) > exclusion) &&
-                        (((i - location + length) % length) > exclusion))
+                    // The previous peak is demoted to denominator only if it sits far from the new
+                    // peak.
+                    if (Math.Abs(numberator) > denominator && farFromPeak)
                     {
                         denominator = Math.Abs(numberator);
                         denominatorLocation = location;
@@ -163,8 +165,7 @@ namespace ML_DSP
                     numberator = sum * (sumOfResponse < 0 ? -1 : 1);
                     location = i;
                 }
-                else if (sum > denominator && (((i - location + length) % length) > exclusion) &&
-                    (((location - i + length) % length) > exclusion))
+                else if (sum > denominator && farFromPeak)
                 {
                     denominator = sum;
                     denominatorLocation = i;
@@ -211,8 +212,8 @@ namespace ML_DSP
             else
             {
                 // A NaN result (for example from infinite inputs) is replaced by 0.
-                double y = double.IsNaN(y0 + ((y1 - y0) * (x - x0) / (x1 - x0))) ? 0 : (y0 + ((y1 - y0) * (x - x0) / (x1 - x0)));
-                return y;
+                double y = y0 + ((y1 - y0) * (x - x0) / (x1 - x0));
+                return double.IsNaN(y) ? 0 : y;
             }
         }
 
