@@ -313,10 +313,8 @@ namespace IXROREL.TDR.Wrapper
             if (paths == null)
                 paths = new string[0];
 
-            bool success;
             lock (ConnectionLockMonitor)
-                success = GetMeasurementData(_instance, paths, smoothingAverageWindowSize);
-            return success;
+                return GetMeasurementData(_instance, paths, smoothingAverageWindowSize);
         }
 
         public int APIReadTDRValues(ref double[][] y0Values)
@@ -363,10 +361,8 @@ namespace IXROREL.TDR.Wrapper
 
         public bool APIGetTimeBase(ref double timeBase)
         {
-            bool success;
             lock (ConnectionLockMonitor)
-                success = GetTimeBase(_instance, ref timeBase);
-            return success;
+                return GetTimeBase(_instance, ref timeBase);
         }
 
         public bool APIReadCalibration(string IP, int chIndex, double lineRate, ref double A, ref double B, ref double T, ref double Tx)
@@ -471,7 +467,7 @@ namespace IXROREL.TDR.Wrapper
             ushort temperature = 0;
             lock (ConnectionLockMonitor)
             {
-                if (AccessBoardRegister(_instance, 0, (ushort)sensorNumber, (ushort)E_DVT.ML4016_TempSense, ref temperature))
+                if (AccessBoardRegister(_instance, (ushort)Operation.Read, (ushort)sensorNumber, (ushort)E_DVT.ML4016_TempSense, ref temperature))
                     return temperature;
                 return 0;
             }
@@ -487,7 +483,7 @@ namespace IXROREL.TDR.Wrapper
             ushort status = 0;
             lock (ConnectionLockMonitor)
             {
-                if (AccessBoardRegister(_instance, 0, 0x02, (ushort)E_Clock.Clock_Status, ref status))
+                if (AccessBoardRegister(_instance, (ushort)Operation.Read, 0x02, (ushort)E_Clock.Clock_Status, ref status))
                 {
                     LOS_Clk = true;
                     LOL_SiLab = ((status & 0x1) == 0x1);
@@ -506,7 +502,7 @@ namespace IXROREL.TDR.Wrapper
             ushort dataMN = 0;
             lock (ConnectionLockMonitor)
             {
-                if (AccessBoardRegister(_instance, 0, 0, (ushort)E_DVT.Board_ID, ref data))
+                if (AccessBoardRegister(_instance, (ushort)Operation.Read, 0, (ushort)E_DVT.Board_ID, ref data))
                 {
                     // Values below 10000 are used as the ID directly. Larger values are split into
                     // bytes: high × 100 + low, e.g. 0x2A05 (10757) gives 42 × 100 + 5 = 4205.
@@ -517,7 +513,7 @@ namespace IXROREL.TDR.Wrapper
                         BoardId = (data >> 8) * 100 + (data & 0xFF);
 
                     // Its result is ignored, so a failed read leaves the model number at 0.
-                    AccessBoardRegister(_instance, 0, 0, (ushort)E_DVT.Model_Number, ref dataMN);
+                    AccessBoardRegister(_instance, (ushort)Operation.Read, 0, (ushort)E_DVT.Model_Number, ref dataMN);
                     board_Model_Number = dataMN;
                 }
                 else
@@ -537,7 +533,7 @@ namespace IXROREL.TDR.Wrapper
             ushort data = 0;
             lock (ConnectionLockMonitor)
             {
-                if (AccessBoardRegister(_instance, 0, 0, (ushort)E_DVT.DevFirmware_REv, ref data))
+                if (AccessBoardRegister(_instance, (ushort)Operation.Read, 0, (ushort)E_DVT.DevFirmware_REv, ref data))
                     return (double)data / 10;
             }
             return 0;
@@ -549,7 +545,7 @@ namespace IXROREL.TDR.Wrapper
             // register 33 targets it. Reversing the two calls would use the previous address.
             // Both run under the lock, and false tells that either of them failed.
             lock (ConnectionLockMonitor)
-                return AccessBoardRegister(_instance, 1, 0, 32, ref address)
+                return AccessBoardRegister(_instance, (ushort)Operation.Write, 0, 32, ref address)
                     && AccessBoardRegister(_instance, (ushort)op, 0, 33, ref data);
         }
 
