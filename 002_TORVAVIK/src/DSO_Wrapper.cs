@@ -455,7 +455,6 @@ namespace TORVAVIK
 
   public bool APICaptureAndMeasure(int chIndex, int acquisitionCountInput, int accumulateNumPoints = 0)
   {
-   bool ok;
    // A channel fixed at connect time overrides the argument. Otherwise the argument is stored, so
    // later captures on this object keep using the first channel passed in.
    if (Channel != int.MinValue)
@@ -464,10 +463,7 @@ namespace TORVAVIK
     chan = chIndex;
    // Only the native capture runs under the lock. The channel selection above is done outside it.
    lock (ConnectionLockMonitor)
-   {
-    ok = CaptureAndMeasure(_instance, chIndex, acquisitionCountInput, accumulateNumPoints);
-   }
-   return ok;
+    return CaptureAndMeasure(_instance, chIndex, acquisitionCountInput, accumulateNumPoints);
   }
 
   public bool APIGetResults(ref double[] results)
@@ -577,7 +573,7 @@ namespace TORVAVIK
    lock (ConnectionLockMonitor)
    {
     UInt64 _sn = 0;
-    int r = apiReadSerialNumber(_instance, ref _sn);
+    apiReadSerialNumber(_instance, ref _sn);
     // The native return code is not checked. _sn starts at 0, so a read that leaves it untouched
     // returns "0". The value is formatted as uppercase hex without leading zeros.
     return _sn.ToString("X");
@@ -686,10 +682,9 @@ namespace TORVAVIK
   {
    // This is a relative path, so it resolves against the process's current directory, not the
    // assembly location.
-   string apiPath = Is64 ? "lib\\x64\\TORVAVIK-API.dll" : "lib\\Win32\\TORVAVIK-API.dll";
+   string apiPath = Is64 ? DSO_Wrapper64.dllPath : DSO_Wrapper86.dllPath;
    // This returns the OriginalFilename field of the DLL's version resource, not a numeric version.
-   string vSTR = FileVersionInfo.GetVersionInfo(apiPath).OriginalFilename;
-   return vSTR;
+   return FileVersionInfo.GetVersionInfo(apiPath).OriginalFilename;
   }
 
   public bool AccessDaughterCardRegister(Operation op, UInt16 address, ref UInt16 data)

@@ -11,8 +11,7 @@ namespace TORVAVIK
     public class DSO_Wrapper64
     {
         /// <summary>
-        /// The attribute paths below are literals, because attribute arguments must be compile-time
-        /// constants. Changing this constant does not move the library the imports load.
+        /// Every import below loads the native library from this path.
         /// </summary>
         public const string dllPath = "lib\\x64\\TORVAVIK-API.dll";
         public const string prefix = "";
@@ -22,15 +21,15 @@ namespace TORVAVIK
         /// The return is marshalled as a one-byte value. Without I1 the default bool marshalling
         /// reads four bytes, and stray high bytes can turn a false into true.
         /// </summary>
-        [DllImport (@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIConnectToDSO")]
+        [DllImport(dllPath, EntryPoint = "APIConnectToDSO")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool ConnectToDSO(byte instance, string dsoIP, bool isOpticalDevice, int opticalWavelength, string[] simulationFiles, int numSimFiles);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIConfigureApplication")]
+        [DllImport(dllPath, EntryPoint = "APIConfigureApplication")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool ConfigureApplication(byte instance, string saveConfig, string saveData, bool saveStatistics, bool saveDataFlag, bool statisticsPrint, bool eyePrint, double exportDcaFormat);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIConfigureDSO")]
+        [DllImport(dllPath, EntryPoint = "APIConfigureDSO")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool ConfigureDSO(byte instance, double lineRateInput,
             int packetCountInput, int patternLengthInput,
@@ -49,44 +48,44 @@ namespace TORVAVIK
             bool isOpticalAutomaticSwitch,
             double opticalThresholdSwitch, bool applyBesselThomson, double BTcutoff);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIConfigureEyeMeasurements")]
+        [DllImport(dllPath, EntryPoint = "APIConfigureEyeMeasurements")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool ConfigureEyeMeasurements(byte instance, bool doTopMeasurements, bool doBaseMeasurements, bool doMin, bool doMax, bool doRiseTime,
            bool doFallTime, bool doPeakToPeak, bool doEyeAmplitude, bool doEyeHeight, bool doEyeWidth, bool doCrossingPercentage, bool doJitter, bool doSNR, bool doVEC, bool doTDEC);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIConfigurePatternMeasurements")]
+        [DllImport(dllPath, EntryPoint = "APIConfigurePatternMeasurements")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool ConfigurePatternMeasurements(byte instance, bool doRJ, bool doDJ, bool doRiseTimePattern, bool doFallTimePattern, bool doPreEmphasisHeight,
             bool doPreEmphasisWidth, bool doDeEmphasisHeight, bool doDeEmphasisWidth, bool doNoise, string RestrictRiseTime, string RestrictFallTime, 
             bool doVMA, double selectedVmaStart, bool dodebugber, bool CheckPRBSValidity, bool doTotalHarmonicDistortion, bool doPhaeShiftDelay);
 
-            /// <summary>
-            /// The other declarations use the same one-byte bool return, so this one should keep it
-            /// too.
-            /// </summary>
-            [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIConfigurePam4Measurements")]
+        /// <summary>
+        /// The other declarations use the same one-byte bool return, so this one should keep it
+        /// too.
+        /// </summary>
+        [DllImport(dllPath, EntryPoint = "APIConfigurePam4Measurements")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool ConfigurePam4Measurements(byte instance, bool doVerticalEyeHeights, bool doHorizontalEyeWidths, bool doVerticalEyeClosure, bool doVerticalEyeHeights_By_BER, bool doHorizontalEyeWidths_By_BER );
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIConfigureMaskMeasurements")]
+        [DllImport(dllPath, EntryPoint = "APIConfigureMaskMeasurements")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool ConfigureMaskMeasurements(byte instance, bool doMaxMargin, double targetFailingPointsHitRatio, int maskMarginPercentage, double x1, double x2, double x3, double x4, double x5, double x6, bool maskYAsPercentage, double y0, double y1, double y2,
             double y3, double y4, double y5, double y6, bool EnableY3Y4);
         
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIConfigureFilters")]
+        [DllImport(dllPath, EntryPoint = "APIConfigureFilters")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool ConfigureFilters(byte instance, int ptbResolution, string filtersFile);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIConfigureS21")]
+        [DllImport(dllPath, EntryPoint = "APIConfigureS21")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool ConfigureS21(byte instance, string s21ConfigFile, bool saveS2p, bool doLossAtNyquist,bool doS21Mask,string s21MaskFile,bool doThreeDbPointHz);
         
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIClearFilters")]
+        [DllImport(dllPath, EntryPoint = "APIClearFilters")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool ClearFilters(byte instance);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APICaptureAndMeasure")]
+        [DllImport(dllPath, EntryPoint = "APICaptureAndMeasure")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool CaptureAndMeasure(byte instance, int chIndex, int acquisitionCountInput, int accumulateNumPoints);
 
@@ -94,27 +93,27 @@ namespace TORVAVIK
         /// The native side fills the caller's array and receives no length. The caller must
         /// allocate it large enough for every result the library writes.
         /// </summary>
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIGetResults")]
+        [DllImport(dllPath, EntryPoint = "APIGetResults")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool GetResults(byte instance, double[] results);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIGetResultsMax")]
+        [DllImport(dllPath, EntryPoint = "APIGetResultsMax")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool GetResultsMax(byte instance, double[] results);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIGetResultsMin")]
+        [DllImport(dllPath, EntryPoint = "APIGetResultsMin")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool GetResultsMin(byte instance, double[] results);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIGetResultsStd")]
+        [DllImport(dllPath, EntryPoint = "APIGetResultsStd")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool GetResultsStd(byte instance, double[] results);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIGetResultsLatest")]
+        [DllImport(dllPath, EntryPoint = "APIGetResultsLatest")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool GetResultsLatest(byte instance, double[] results);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIDeSkewQAMChannels")]
+        [DllImport(dllPath, EntryPoint = "APIDeSkewQAMChannels")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool DeSkewQAMChannels(byte instance, int additionalSkew);
 
@@ -122,35 +121,35 @@ namespace TORVAVIK
         /// size tells the native side how many elements each array can hold, so every array passed
         /// must have at least that many. The meaning of the int return is not shown here.
         /// </summary>
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIReadPatternData")]
+        [DllImport(dllPath, EntryPoint = "APIReadPatternData")]
         public static extern int ReadPatternData(byte instance, double[] xEyeValues, double[] yEyeValues, int size);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIReadEyeData")]
+        [DllImport(dllPath, EntryPoint = "APIReadEyeData")]
         public static extern int ReadEyeData(byte instance, double[] xEyeValues, double[] yEyeValues, int size);
 
         /// <summary>
         /// Five arrays share one size argument, so all five must be at least that long.
         /// </summary>
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIReadQAMData")]
+        [DllImport(dllPath, EntryPoint = "APIReadQAMData")]
         public static extern int ReadQAMData(byte instance, double[] xEyeValues, double[] y0EyeValues, double[] y1EyeValues, double[] y2EyeValues, double[] y3EyeValues, int size);
 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIReadS21Data")]
+        [DllImport(dllPath, EntryPoint = "APIReadS21Data")]
         public static extern int ReadS21Data(byte instance, double[] frequencies, double[] magnitudes, double[] rPhases, int size);
 
         //Cal 
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIWriteScopeCalibration")]
+        [DllImport(dllPath, EntryPoint = "APIWriteScopeCalibration")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool WriteScopeCalibration(byte instance, string IP, int chIndex, bool isOptical, int opticalWaveLength, double A, double B);
 
         /// <summary>
         /// A and B are passed by reference and receive the values read from the library.
         /// </summary>
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIReadScopeCalibration")]
+        [DllImport(dllPath, EntryPoint = "APIReadScopeCalibration")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool  ReadScopeCalibration(byte instance, string IP, int chIndex, bool isOptical, int opticalWaveLength, ref double A, ref double B);
 
         //Optical Cal
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIWriteOpticalCalibration")]
+        [DllImport(dllPath, EntryPoint = "APIWriteOpticalCalibration")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool WriteOpticalCalibration(byte instance, string IP, int chIndex, bool isOptical, int opticalWaveLength, double A, double B, double aopHigh_A, double aopHigh_B, double aopLow_A, double aopLow_B);
 
@@ -158,21 +157,21 @@ namespace TORVAVIK
         /// All six coefficients are passed by reference and receive the values read from the
         /// library.
         /// </summary>
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIReadOpticalCalibration")]
+        [DllImport(dllPath, EntryPoint = "APIReadOpticalCalibration")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool ReadOpticalCalibration(byte instance, string IP, int chIndex, bool isOptical, int opticalWaveLength, ref double A, ref double B, ref double aopHigh_A, ref double aopHigh_B, ref double aopLow_A, ref double aopLow_B);
 
         //Board Register API (advanced testing purposes)
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIAccessBoardRegister")]
+        [DllImport(dllPath, EntryPoint = "APIAccessBoardRegister")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool AccessBoardRegister(ushort Instance, ushort Read_Write, ushort Index, ushort Reg, ref ushort Data);
 
         //Serial number
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIReadSerialNumber")]
+        [DllImport(dllPath, EntryPoint = "APIReadSerialNumber")]
         public static extern Int32 apiReadSerialNumber(byte instance, ref UInt64 SN);
 
         //PAM4 CMA Deembedding API
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIEnableCmaDeembedding")]
+        [DllImport(dllPath, EntryPoint = "APIEnableCmaDeembedding")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool apiEnableCmaDeembedding(byte instance, bool deembedConnector, bool deembedHost);
 
@@ -180,7 +179,7 @@ namespace TORVAVIK
         /// size is the capacity of xValues and yValues, so both must have at least that many
         /// elements.
         /// </summary>
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIReadMaskFailingPoints")]
+        [DllImport(dllPath, EntryPoint = "APIReadMaskFailingPoints")]
         public static extern int ReadMaskFailingPoints(byte instance, double[] xValues, double[] yValues, int size);
 
         /// <summary>
@@ -188,7 +187,7 @@ namespace TORVAVIK
         /// The arrays must already be large enough for whatever the native side writes, since no
         /// capacity is passed in.
         /// </summary>
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIGetScopeMeasurementsProperties")]
+        [DllImport(dllPath, EntryPoint = "APIGetScopeMeasurementsProperties")]
         public static extern int GetScopeMeasurementsProperties(byte instance, double[] xPreEmphasisPositiveStart, double[] xPreEmphasisPositiveEnd, ref double startPositivePreEmphasis, ref int xPreEmphasisSize, //pre-emphasis
             double[] xPostEmphasisPositiveStart, double[] xPostEmphasisPositiveEnd, ref double startNegativePreEmphasis, ref int xPostEmphasisSize,// post-emphasis
             ref double topFirstX, ref double topLastX, ref double baseFirstX, ref double baseLastX, // top & base values
@@ -199,14 +198,14 @@ namespace TORVAVIK
         /// <summary>
         /// The result is marshalled as an 8-byte double (R8).
         /// </summary>
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIGetEyeCenterXInUI_Unaligned")]
+        [DllImport(dllPath, EntryPoint = "APIGetEyeCenterXInUI_Unaligned")]
         [return: MarshalAs(UnmanagedType.R8)]
         public static extern double GetEyeCenterXInUI_Unaligned(byte instance);
 
         /// <summary>
         /// Uses the same instance byte that was passed to ConnectToDSO.
         /// </summary>
-        [DllImport(@"lib\x64\TORVAVIK-API.dll", EntryPoint = "APIDisconnectFromDSO")]
+        [DllImport(dllPath, EntryPoint = "APIDisconnectFromDSO")]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool DisconnectFromDSO(byte instance);
     }
