@@ -99,17 +99,17 @@ namespace ML_DSP
         public static double GetImpulseResponseValidationRatio(List<double> impulseResponse)
         {
             int length = impulseResponse.Count;
-            double numberator = 0.0;
+            double numerator = 0.0;
             for (int i = 0; i < length; i++)
             {
-                numberator += Math.Abs(impulseResponse[i]);
+                numerator += Math.Abs(impulseResponse[i]);
             }
             double denominator = 0.0;
             for (int i = (int)(0.99 * length); i < length; i++)
             {
                 denominator += Math.Abs(impulseResponse[i]);
             }
-            return numberator / denominator;
+            return numerator / denominator;
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace ML_DSP
         /// </summary>
         public static double GetImpulseResponseValidationRatio(List<double> impulseResponse, int windowPercentage)
         {
-            double numberator = 0.0;
+            double numerator = 0.0;
             int location = 0;
             double denominator = 0.0;
             int denominatorLocation = 0;
@@ -153,16 +153,16 @@ namespace ML_DSP
                 bool farFromPeak = (((location - i + length) % length) > exclusion) && (((i - location + length) % length) > exclusion);
                 // Compared against the absolute value because the numerator carries the sign of
                 // the window's sum, while sum itself is always non-negative.
-                if (sum > Math.Abs(numberator))
+                if (sum > Math.Abs(numerator))
                 {
                     // The previous peak is demoted to denominator only if it sits far from the new
                     // peak.
-                    if (Math.Abs(numberator) > denominator && farFromPeak)
+                    if (Math.Abs(numerator) > denominator && farFromPeak)
                     {
-                        denominator = Math.Abs(numberator);
+                        denominator = Math.Abs(numerator);
                         denominatorLocation = location;
                     }
-                    numberator = sum * (sumOfResponse < 0 ? -1 : 1);
+                    numerator = sum * (sumOfResponse < 0 ? -1 : 1);
                     location = i;
                 }
                 else if (sum > denominator && farFromPeak)
@@ -180,7 +180,7 @@ namespace ML_DSP
                 else
                     return 0.0;
             else
-                return numberator / denominator;
+                return numerator / denominator;
         }
 
         /// <summary>
@@ -189,14 +189,11 @@ namespace ML_DSP
         /// </summary>
         public static List<double> Normalize(IEnumerable<double> impulseResponse)
         {
-            List<double> normalized = impulseResponse.ToList<double>();
+            List<double> normalized = impulseResponse.ToList();
             double sum = normalized.Sum();
             for (int i = 0; i < normalized.Count; i++)
             {
-                // ElementAt on a List indexes directly, so this is the same as normalized[i]
-                // divided by the sum taken before any value changed.
-                double value = normalized.ElementAt<double>(i) / sum;
-                normalized[i] = value;
+                normalized[i] = normalized[i] / sum;
             }
             return normalized;
         }
@@ -240,7 +237,7 @@ namespace ML_DSP
             }
             for (int i = 0; i < rows; ++i)
                 for (int j = 0; j < cols; ++j)
-                    result[i][j] = (Complex)0.0;
+                    result[i][j] = 0.0;
             return result;
         }
 
@@ -322,8 +319,8 @@ namespace ML_DSP
             for (int j = 0; j < n; ++j)
             {
                 for (int i = 0; i < n; ++i)
-                    b[i] = (Complex)0.0;
-                b[j] = (Complex)1.0;
+                    b[i] = 0.0;
+                b[j] = 1.0;
                 x = ComplexMatrixBackSub(luMatrix, indx, b);
                 for (int i = 0; i < n; ++i)
                     result[i][j] = x[i];
@@ -465,18 +462,18 @@ namespace ML_DSP
             // loop over rows to get implicit scaling info.
             for (int i = 0; i < n; i++)
             {
-                big = (Complex)0.0;
+                big = 0.0;
                 for (int j = 0; j < n; j++)
                 {
-                    temp = (Complex)(Math.Abs((double)m[i][j].Magnitude));
+                    temp = Math.Abs(m[i][j].Magnitude);
 
                     if (temp.Magnitude > big.Magnitude)
                         big = temp;
                 }
                 if (big.Magnitude == 0.0)
-                    vv[i] = (Complex)0;
+                    vv[i] = 0;
                 else
-                    vv[i] = (Complex)1.0 / big;
+                    vv[i] = 1.0 / big;
 
             } // i
 
@@ -492,7 +489,7 @@ namespace ML_DSP
                     m[i][j] = sum;
                 }
 
-                big = (Complex)0.0;
+                big = 0.0;
                 for (int i = j; i < n; i++)
                 {
                     sum = m[i][j];
@@ -500,7 +497,7 @@ namespace ML_DSP
                         sum -= m[i][k] * m[k][j];
 
                     m[i][j] = sum;
-                    temp = (Complex)(vv[i] * (Complex)(Math.Abs((double)sum.Magnitude)));
+                    temp = vv[i] * Math.Abs(sum.Magnitude);
                     if (temp.Magnitude >= big.Magnitude)
                     {
                         big = temp;
@@ -522,11 +519,11 @@ namespace ML_DSP
                 }
 
                 indx[j] = imax;
-                if (m[j][j] == (Complex)(0.0))
-                    m[j][j] = (Complex)(1.0e-20);
+                if (m[j][j] == 0.0)
+                    m[j][j] = 1.0e-20;
                 if (j != (n - 1))
                 {
-                    temp = (Complex)1.0 / (Complex)m[j][j];
+                    temp = 1.0 / m[j][j];
                     for (int i = j + 1; i < n; i++)
                         m[i][j] *= temp;
                 }
@@ -622,7 +619,7 @@ namespace ML_DSP
             int zerorow = 0;
             int ip;
             int nb = b.Length;
-            Complex sum = (Complex)(0.0);
+            Complex sum = 0.0;
             Complex[] x = new Complex[b.Length];
             b.CopyTo(x, 0);
             for (int i = 0; i < nb; i++)
@@ -633,7 +630,7 @@ namespace ML_DSP
                 if (zerorow == 0)
                     for (int j = zerorow; !(j > (i - 1)); j++)
                         sum -= luMatrix[i][j] * x[j];
-                else if (sum == (Complex)0.0)
+                else if (sum == 0.0)
                     zerorow = i;
                 x[i] = sum;
             }
@@ -657,7 +654,7 @@ namespace ML_DSP
             int columnsFirst = A[0].Length;
             int rowSecond = B.Length;
             int columnSecond = B[0].Length;
-            Complex sum = (Complex)0;
+            Complex sum = 0;
             Complex[][] result = new Complex[rowsFirst][];
             for (int i = 0; i < rowsFirst; i++)
             {
@@ -675,10 +672,10 @@ namespace ML_DSP
                 {
                     for (int d = 0; d < columnSecond; d++)
                     {
-                        sum = (Complex)0;
+                        sum = 0;
                         for (int k = 0; k < columnsFirst; k++)
                         {
-                            sum = sum + (Complex)A[c][k] * B[k][d];
+                            sum = sum + A[c][k] * B[k][d];
                         }
 
                         result[c][d] = sum;
@@ -697,7 +694,7 @@ namespace ML_DSP
             int columnsFirst = A[0].Length;
             int rowSecond = B.Length;
             int columnSecond = B[0].Length;
-            Complex sum = (Complex)0;
+            Complex sum = 0;
             Complex[][] result = new Complex[rowsFirst][];
             for (int i = 0; i < rowsFirst; i++)
             {
@@ -715,10 +712,10 @@ namespace ML_DSP
                 {
                     for (int d = 0; d < columnSecond; d++)
                     {
-                        sum = (Complex)0;
+                        sum = 0;
                         for (int k = 0; k < columnsFirst; k++)
                         {
-                            sum = sum + A[c][k] * (Complex)B[k][d];
+                            sum = sum + A[c][k] * B[k][d];
                         }
 
                         result[c][d] = sum;
@@ -795,7 +792,7 @@ namespace ML_DSP
         {
             int rowsFirst = B.Length;
             int columnsFirst = B[0].Length;
-            Complex sum = (Complex)0;
+            Complex sum = 0;
 
             Complex[][] inverseA = ComplexMatrixInverse(A);
             int rowSecond = inverseA.Length;
@@ -818,7 +815,7 @@ namespace ML_DSP
                 {
                     for (int d = 0; d < columnsFirst; d++)
                     {
-                        sum = (Complex)0;
+                        sum = 0;
                         for (int k = 0; k < rowSecond; k++)
                         {
                             sum = sum + inverseA[c][k] * B[k][d];
@@ -840,7 +837,7 @@ namespace ML_DSP
         public static void CircularShift(int idx, ref List<double> listTobeShifted)
         {
             int fromIdx = ((idx >= 0) ? (listTobeShifted.Count - idx) : -idx);
-            listTobeShifted = listTobeShifted.Skip<double>(fromIdx).Concat<double>(listTobeShifted.Take<double>(fromIdx)).ToList<double>();
+            listTobeShifted = listTobeShifted.Skip(fromIdx).Concat(listTobeShifted.Take(fromIdx)).ToList();
         }
 
         /// <summary>
@@ -853,29 +850,29 @@ namespace ML_DSP
             double fs = 1.0 / ts;
             // Bin spacing; for ts = 1e-3 and size 1000, fs is 1000 and f0 is 1.
             double f0 = fs / size;
-            List<double> dummy_cap_f = new List<double>();
+            List<double> frequencies = new List<double>();
             for (int i = 0; i < size; ++i)
-                dummy_cap_f.Add((double)(((i * f0) - (fs / 2)))); 
+                frequencies.Add((i * f0) - (fs / 2));
 
             // ln(sqrt 2) sets the response to 1/sqrt 2 (the -3 dB point) at f = cutoff, since
             // exp(-pi^2 c^2 / a) with this a gives exp(-ln sqrt 2).
-            double dummy_a = (Math.Pow(Math.PI, 2) * Math.Pow(cutoff, 2)) / Math.Log(Math.Sqrt(2));
-            List<double> dummy_abs_H = new List<double>();
-            for (int i = 0; i < dummy_cap_f.Count; ++i)
-                dummy_abs_H.Add(Math.Exp(-((Math.Pow(Math.PI, 2) * Math.Pow(dummy_cap_f[i],2)) / dummy_a)));
+            double a = (Math.Pow(Math.PI, 2) * Math.Pow(cutoff, 2)) / Math.Log(Math.Sqrt(2));
+            List<double> absH = new List<double>();
+            for (int i = 0; i < frequencies.Count; ++i)
+                absH.Add(Math.Exp(-((Math.Pow(Math.PI, 2) * Math.Pow(frequencies[i],2)) / a)));
 
-            double max = dummy_abs_H.Select(v => Math.Abs(v)).ToList().Max();
-            int idx = dummy_abs_H.Select(v => Math.Abs(v)).ToList().FindIndex(v => v == max);
+            double max = absH.Select(v => Math.Abs(v)).ToList().Max();
+            int idx = absH.Select(v => Math.Abs(v)).ToList().FindIndex(v => v == max);
 
             // Shift of -idx rotates left and moves the peak (the zero-frequency bin at size/2 for
             // even size) to index 0.
-            DSP_Helpers.CircularShift((-(int)idx), ref dummy_abs_H);
+            DSP_Helpers.CircularShift(-idx, ref absH);
 
             // NOTE: here we directly apply results into impulse response in time domain!!
-            Complex[] dummy_cmplx = dummy_abs_H.Select(v=>(Complex)(new Complex(v, 0.0))).ToArray();
-            FFT_IFFT.Inverse(dummy_cmplx, true);
+            Complex[] response = absH.Select(v => new Complex(v, 0.0)).ToArray();
+            FFT_IFFT.Inverse(response, true);
 
-            return dummy_cmplx.Select(r => (double)r.Real).ToList();
+            return response.Select(r => r.Real).ToList();
         }
     }
 }
