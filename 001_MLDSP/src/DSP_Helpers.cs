@@ -124,7 +124,6 @@ namespace ML_DSP
             double numerator = 0.0;
             int location = 0;
             double denominator = 0.0;
-            int denominatorLocation = 0;
             int length = impulseResponse.Count;
             // Integer division truncates, so a short list or a small percentage can give a width
             // of zero; 1000 samples at 5 percent give 50.
@@ -160,7 +159,6 @@ namespace ML_DSP
                     if (Math.Abs(numerator) > denominator && farFromPeak)
                     {
                         denominator = Math.Abs(numerator);
-                        denominatorLocation = location;
                     }
                     numerator = sum * (sumOfResponse < 0 ? -1 : 1);
                     location = i;
@@ -168,7 +166,6 @@ namespace ML_DSP
                 else if (sum > denominator && farFromPeak)
                 {
                     denominator = sum;
-                    denominatorLocation = i;
                 }
 
             }
